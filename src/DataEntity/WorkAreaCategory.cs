@@ -42,4 +42,12 @@ public class WorkAreaCategory : IDataEntity
     [System.ComponentModel.DataAnnotations.Display(Name = "业务类型")]
     [DisplayName("业务类型")]
     public virtual RenneVik.Enums.WorkAreaCategory Category { get; set; }
+
+    /// <summary>
+    /// 类型
+    /// </summary>
+    [SugarColumn(ColumnDescription = "类型", DefaultValue = "0")]
+    [System.ComponentModel.DataAnnotations.Display(Name = "类型")]
+    [DisplayName("类型")]
+    public virtual int Type { get; set; }
 }

@@ -416,7 +416,7 @@ namespace RenneVik.Earthwork.Service
                 var log = new SetTruckPositionRequest
                 {
                     TruckKey = request.DeviceId,
-                    Location = new Point(request.Lon, request.Lat, request.Altitude, request.Course),
+                    Location = new Point(new CoordinateZM(request.Lon, request.Lat, request.Altitude, request.Course)),
                     Time = new DateTimeOffset(request.ValidPositionTime, TimeSpan.Zero).DateTime,
                 };
                 await WriteTruckLogAsync(log, cancellationToken);
@@ -474,7 +474,7 @@ namespace RenneVik.Earthwork.Service
                         truckPositions.Add(new SetTruckPositionRequest
                         {
                             TruckKey = item.Id.ToString(),
-                            Location = new Point(_position.Callon, _position.Callat, _position.Altitude, _position.Course),
+                            Location = new Point(new CoordinateZM(_position.Callon, _position.Callat, _position.Altitude, _position.Course)),
                             Time = _position.ValidPositionTime,
                         });
                     }

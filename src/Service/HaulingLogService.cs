@@ -111,7 +111,7 @@ namespace RenneVik.Earthwork.Service
 				 .Select((g, d) => new WorkTrajectoryResponse
 				 {
 					 Id = g.Id,
-					 DeviceId = d.DeviceId,
+					 DeviceId = d.GpsNo,
 					 Number = d.Number,
 					 Volume = g.Volume,
 					 Distance = g.Distance,

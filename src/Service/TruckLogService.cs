@@ -219,7 +219,7 @@ public class TruckLogService : BaseService, IDynamicApiController, ITruckLogServ
             // A result is only published on success and when a reply channel was given; every
             // other case returns false, including a delete or write that succeeded with no
             // channel.
-            if (syncResult.SyncStatus == SyncStatus.Suc && !string.IsNullOrWhiteSpace(request.ResultEventId))
+            if (syncResult.SyncStatus == SyncStatus.Success && !string.IsNullOrWhiteSpace(request.ResultEventId))
             {
                 await request.ResultEventId.PublishSyncResultAsync(syncResult, cancellationToken);
                 return true;
@@ -331,22 +331,22 @@ public class TruckLogService : BaseService, IDynamicApiController, ITruckLogServ
                 }
                 else
                 {
-                    TransportCategory category = TransportCategory.Unkonw;
+                    TransportCategory category = TransportCategory.UnKnown;
                     var isConfirm = true;
-                    // Backfill is checked before discard, so an unloading area tagged both
-                    // covering and abandoned yields Backfill. Any other pairing stays Unkonw.
-                    if (first.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Excavation) && second.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Covering))
-                        category = TransportCategory.Backfill;
-                    else if (first.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Excavation) && second.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Abandoned))
+                    // FirstHaul is checked before BackHaul, so an unloading area tagged both
+                    // FirstHaul and BackHaul yields FirstHaul. Any other pairing stays UnKnown.
+                    if (first.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Bulk) && second.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.FirstHaul))
+                        category = TransportCategory.FirstHaul;
+                    else if (first.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Bulk) && second.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.BackHaul))
                     {
-                        category = TransportCategory.Discard;
+                        category = TransportCategory.BackHaul;
                     }
-                    // A trip whose both ends are areas tagged as both excavation and covering is
+                    // A trip whose both ends are areas tagged as both Bulk and FirstHaul is
                     // stored unconfirmed, whatever category was picked above.
-                    if (first.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Excavation)
-                        && first.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Covering)
-                        && second.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Excavation)
-                        && second.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Covering))
+                    if (first.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Bulk)
+                        && first.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.FirstHaul)
+                        && second.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.Bulk)
+                        && second.Categories.Exists(it => it.Category == RenneVik.Enums.WorkAreaCategory.FirstHaul))
                         isConfirm = false;
                     haulingLog = new HaulingLog()
                     {

@@ -29,7 +29,7 @@ namespace RenneVik.Earthwork.Service
     [Description("作业面管理服务类")]
     [DisplayName("作业面管理服务类")]
     [ApiDescriptionSettings("Earthwork", Module = "earthwork")]
-    public partial class WorkAreaService : BaseService, IWorkAreaService
+    public partial class WorkAreaService : BaseService, IWorkAreaService, IWorkAreaClient
     {
         private readonly IServiceProvider _provider;
         private readonly ISqlSugarRepository<WorkArea> _repository;
@@ -65,7 +65,7 @@ namespace RenneVik.Earthwork.Service
             // Returns true without a database write when the flag already has the requested value.
             if (_model.IsDisabled == request.Value) return true;
             _model.IsDisabled = request.Value;
-            return await _repository.AsUpdateable(_model).UpdateColumns(it => it.IsDisabled).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false) > 0;
+            return await RefreshGeoFenceAsync(_model.ProjectId, await _repository.AsUpdateable(_model).UpdateColumns(it => it.IsDisabled).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false) > 0, cancellationToken);
         }
 
         [HttpPost, ApiDescriptionSettings(Name = "DisabledStat")]
@@ -100,7 +100,7 @@ namespace RenneVik.Earthwork.Service
             _model.IsDeleted = true;
             _model.DeleteBy = User.UserId;
             _model.DeletedTime = DateTime.Now;
-            return await _repository.AsUpdateable(_model).UpdateColumns(it => new { it.IsDeleted, it.DeleteBy, it.DeletedTime }).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false) > 0;
+            return await RefreshGeoFenceAsync(_model.ProjectId, await _repository.AsUpdateable(_model).UpdateColumns(it => new { it.IsDeleted, it.DeleteBy, it.DeletedTime }).ExecuteCommandAsync(cancellationToken).ConfigureAwait(false) > 0, cancellationToken);
         }
 
         [HttpGet, ApiDescriptionSettings(Name = "Items")]
@@ -549,7 +549,7 @@ namespace RenneVik.Earthwork.Service
             }
             // A result is published only on success and only when a result event id was supplied.
             // Failures return false without publishing.
-            if (result?.SyncStatus == SyncStatus.Ok && !string.IsNullOrWhiteSpace(request.ResultEventId))
+            if (result?.SyncStatus == SyncStatus.Success && !string.IsNullOrWhiteSpace(request.ResultEventId))
             {
                 await MessageCenter.PublishSyncResultAsync(request.ResultEventId, result, cancellationToken);
                 return true;
@@ -576,7 +576,7 @@ namespace RenneVik.Earthwork.Service
                 throw Oops.Oh(ErrorCode.D5000);
             }
             // Soft delete through the repository. The row is kept and only marked deleted.
-            return await _repository.FakeDeleteAsync(entity, cancellationToken) > 0; //假删除
+            return await RefreshGeoFenceAsync(entity.ProjectId, await _repository.FakeDeleteAsync(entity, cancellationToken) > 0, cancellationToken); //假删除
         }
         private async Task<(bool, long)> AddAsync(SetWorkAreaRequest request, CancellationToken cancellationToken = default)
         {
@@ -584,6 +584,7 @@ namespace RenneVik.Earthwork.Service
             {
                 throw Oops.Oh(ErrorCode.D1000);
             }
+            await CheckGeoFenceAsync(request, cancellationToken);
             var model = request.Adapt<WorkArea>();
             bool result = false;
             if (model.HasVal())
@@ -594,7 +595,7 @@ namespace RenneVik.Earthwork.Service
                     result = model.Id > 0;
                 }
             }
-            return (result, result ? model.Id : 0);
+            return (await RefreshGeoFenceAsync(model.ProjectId, result, cancellationToken), result ? model.Id : 0);
         }
 
         private async Task<bool> UpdateAsync(SetWorkAreaRequest request, CancellationToken cancellationToken = default)
@@ -603,6 +604,7 @@ namespace RenneVik.Earthwork.Service
             {
                 throw Oops.Oh(ErrorCode.D1000);
             }
+            await CheckGeoFenceAsync(request, cancellationToken);
             var model = request.Adapt<WorkArea>();
             bool result = false;
             if (model.HasVal())
@@ -611,7 +613,7 @@ namespace RenneVik.Earthwork.Service
                 // the request keep their stored values.
                 result = await _repository.AsUpdateable(model).IgnoreColumns(true, false, false).ExecuteCommandAsync(cancellationToken) > 0;
             }
-            return result;
+            return await RefreshGeoFenceAsync(model.ProjectId, result, cancellationToken);
         }
 
         #endregion

@@ -18,7 +18,7 @@ namespace RenneVik.Earthwork.Service;
 [Description("区域统计服务类")]
 [DisplayName("区域统计服务类")]
 [ApiDescriptionSettings("Earthwork", Module = "earthwork")]
-public partial class WorkAreaStatsService : BaseService, IDynamicApiController, IWorkAreaStatsService, ITransient
+public partial class WorkAreaStatsService : BaseService, IDynamicApiController, IWorkAreaStatsService, Client.IWorkAreaStatsClient, ITransient
 {
     private readonly IServiceProvider _provider;
     private readonly ISqlSugarRepository<WorkAreaStats> _repository;
@@ -111,7 +111,7 @@ public partial class WorkAreaStatsService : BaseService, IDynamicApiController, 
 
         // The callback is published only on success and only when a result event id is given; a
         // failed sync just returns false.
-        if (result != null && result.SyncStatus == Enums.SyncStatus.成功 && !string.IsNullOrWhiteSpace(request.ResultEventId))
+        if (result != null && result.SyncStatus == Enums.SyncStatus.Success && !string.IsNullOrWhiteSpace(request.ResultEventId))
         {
             // 发布回调事件
             await MessageCenter.PublishSyncResultAsync(request.ResultEventId, result, cancellationToken);

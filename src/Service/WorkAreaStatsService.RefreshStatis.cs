@@ -50,7 +50,7 @@ public partial class WorkAreaStatsService
                 WAId = g.Key,
                 StatDate = today,
                 // 电铲区域
-                Category = WorkAreaCategory.电铲,
+                Category = WorkAreaCategory.Bulk,
                 TotalVolume = g.Sum(s => s.Volume),
                 TotalMileage = g.Sum(s => s.Distance),
                 Totaloil = g.Sum(s => s.Totaloil),
@@ -58,13 +58,13 @@ public partial class WorkAreaStatsService
         );
         // 排土区域
         entities.AddRange(
-            items.Where(it => it.Category == TransportCategory.土方运输)
+            items.Where(it => it.Category == TransportCategory.FirstHaul)
                 .GroupBy(it => it.DownAreaId).Select(g => new WorkAreaStats
                 {
                     WAId = g.Key,
                     StatDate = today,
                     // 排土区域
-                    Category = WorkAreaCategory.排土,
+                    Category = WorkAreaCategory.FirstHaul,
                     TotalVolume = g.Sum(s => s.Volume),
                     TotalMileage = g.Sum(s => s.Distance),
                     Totaloil = g.Sum(s => s.Totaloil),
@@ -72,12 +72,12 @@ public partial class WorkAreaStatsService
         );
         // 装载区域
         entities.AddRange(
-            items.Where(it => it.Category == TransportCategory.矿石运输).GroupBy(it => it.DownAreaId)
+            items.Where(it => it.Category == TransportCategory.BackHaul).GroupBy(it => it.DownAreaId)
                 .Select(g => new WorkAreaStats
                 {
                     WAId = g.Key,
                     StatDate = today,
-                    Category = WorkAreaCategory.装载,
+                    Category = WorkAreaCategory.BackHaul,
                     TotalVolume = g.Sum(s => s.Volume),
                     TotalMileage = g.Sum(s => s.Distance),
                     Totaloil = g.Sum(s => s.Totaloil),

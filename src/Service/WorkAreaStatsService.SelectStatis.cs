@@ -30,7 +30,7 @@ public partial class WorkAreaStatsService
         if (request.HasVal() && request.WorkAreaId > 0)
         {
             // 类型选取判断
-            var _categorys = await _categoryRepository.AsQueryable().Where(g => g.WAId == request.WorkAreaId && g.Category != WorkAreaCategory.其他).Select(g => new ValueText<WorkAreaCategory, decimal> { Value = g.Category }).ToListAsync(cancellationToken);
+            var _categorys = await _categoryRepository.AsQueryable().Where(g => g.WAId == request.WorkAreaId && g.Category != WorkAreaCategory.Lubrication).Select(g => new ValueText<WorkAreaCategory, decimal> { Value = g.Category }).ToListAsync(cancellationToken);
             // An area with only the 其他 category, or none, counts as not found.
             if (!_categorys.HasVal()) throw Oops.Oh(ErrorCode.D2024);
 
