@@ -59,7 +59,9 @@ public class EarthworkFixture : WebApplicationFactory<Program>, IAsyncLifetime
         var framework = Path.GetFileName(testDir);
         var configuration = Path.GetFileName(Path.GetDirectoryName(testDir));
         var root = Path.GetFullPath(Path.Combine(testDir, "../../../../.."));
-        var gpsDll = Path.Combine(root, "stubs/Gps51Platform/bin", configuration, framework, "Gps51Platform.dll");
+        var gpsDll = Path.Combine(testDir, "Gps51Platform.dll");
+        if (!File.Exists(gpsDll))
+            gpsDll = Path.Combine(root, "stubs/Gps51Platform/bin", configuration, framework, "Gps51Platform.dll");
         _gps = Process.Start(new ProcessStartInfo("dotnet", $"\"{gpsDll}\" --urls http://127.0.0.1:{GpsPort} --reports \"{ReportsPath}\"")
         {
             RedirectStandardOutput = true,
