@@ -34,6 +34,8 @@ public static class CapSetup
             options.UsePostgreSql(configuration.GetConnectionString("Cap"));
             options.UseRedisStreams(configuration.GetConnectionString("Redis"));
             options.JsonSerializerOptions.Converters.Add(new GeoJsonConverterFactory());
+            // CoordinatePoint leaves Z and M as NaN (a 2D point): CAP stores received messages as JSON, so allow it.
+            options.JsonSerializerOptions.NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals;
         });
         services.AddSingleton<ICapPublisher, CapPublisher>();
         services.AddHostedService<MessageCenterStarter>();
