@@ -55,12 +55,12 @@ public abstract class BaseService(IServiceProvider provider) : IService, IDynami
     }
 
     /// <summary>
-    /// 导出 xlsx 文件：列头取每个属性的 [DisplayName]、[Description] 或属性名，文件名 {name 或时间戳}.xlsx
+    /// 导出 xlsx 文件：列头取每个属性的 [DisplayName]、[Description] 或属性名（[ExcelIgnore] 的属性不导出），文件名 {name 或时间戳}.xlsx
     /// </summary>
     protected FileResult Excel<T>(IEnumerable<T> rows, string name)
     {
         var columns = typeof(T).GetProperties()
-            .Where(p => p.CanRead && p.GetIndexParameters().Length == 0)
+            .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.GetCustomAttribute<MiniExcelLibs.Attributes.ExcelIgnoreAttribute>() == null)
             .Select(p => (p.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? p.GetCustomAttribute<DescriptionAttribute>()?.Description ?? p.Name, p));
         return new FileContentResult(Xlsx(rows, columns), "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet")
         {
