@@ -163,9 +163,9 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
         IList<TruckLogResponse> logs = [];
 
         //车辆上次签到过作业面
-        if (lastInsideAreaId > 0)
+        // The last area may since have been disabled or deleted: then there is no visit to continue.
+        if (lastInsideAreaId > 0 && polygons.TryGetValue(lastInsideAreaId, out var area))
         {
-            var area = polygons[lastInsideAreaId];
             wrapperLines.Add(string.Format(lineFormat, "最后区域日志", Newtonsoft.Json.JsonConvert.SerializeObject(lastLog, JsonConstant.CacheSerializerSettings)));
 
             //当前位置处于作业面内
@@ -184,7 +184,7 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
                             Id = lastLog.Id,
                             TruckId = lastLog.TruckId,
                             AreaId = lastLog.AreaId,
-                            InTime = lastLog.InTime,
+                            InTime = noteTime,
                             OutTime = lastLog.OutTime,
                             IsValid = lastLog.IsValid,
                             OwnerId = lastLog.OwnerId,
@@ -338,7 +338,7 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
          * 2. 重新加载数据库数据，并存储缓存
          */
 
-        IDictionary<long, Polygon> result = null;
+        IDictionary<long, Polygon> result = new Dictionary<long, Polygon>();
 
         // Only areas that are neither deleted nor disabled become fences.
         var workAreas = await _provider.GetService<ISqlSugarRepository<WorkArea>>().AsQueryable().Where(g => g.IsDeleted == false && g.IsDisabled == false)
