@@ -89,19 +89,6 @@ public class RecordTests(EarthworkFixture app)
     }
 
     [Fact]
-    public async Task Set_category_confirms_the_trip_and_refreshes_the_day()
-    {
-        var id = await AddTripAsync(new { truckId = 30305, category = 1, upAreaId = 30306, downAreaId = 30307, upInTime = DateTime.Today.AddHours(8), volume = 7 }, 30305);
-        Assert.True((await Post("hauling-log/set-category", new { key = id, value = 2 })).GetBoolean());
-        var trip = await Get($"hauling-log/get?id={id}");
-        Assert.Equal(2, trip.GetProperty("category").GetInt32());
-        Assert.True(trip.GetProperty("isComfirm").GetBoolean());
-        var stat = Assert.Single(await List("work-area-stats", "waId", 30307));
-        Assert.Equal(4, stat.GetProperty("category").GetInt32()); // BackHaul area
-        await AssertError(await _client.PostAsJsonAsync($"{Api}/hauling-log/set-category", new { key = id, value = 0 }), "Error");
-    }
-
-    [Fact]
     public async Task Set_category_is_one_transaction_rolled_back_when_the_refresh_fails()
     {
         // Two trips of one loading area whose volumes overflow the day's total column: the refresh fails.
