@@ -294,9 +294,7 @@ namespace RenneVik.Earthwork.Service
                 .AnyAsync(cancellationToken)
                 .ConfigureAwait(false))
                 throw Oops.Oh(ErrorCode.record_exist);
-            // The plate number check runs even when Number is empty, unlike the asset number check
-            // above it. The GPS number check below does the same.
-            if (await _repository.AsQueryable()
+            if (request.Number.HasVal() && await _repository.AsQueryable()
                 .WhereIF(request.OwnerId > 0, x => x.OwnerId == request.OwnerId)
                 .WhereIF(request.ProjectId > 0, x => x.ProjectId == request.ProjectId)
                 .Where(x => x.Number == request.Number)
@@ -304,7 +302,7 @@ namespace RenneVik.Earthwork.Service
                 .ConfigureAwait(false))
                 throw Oops.Oh(ErrorCode.record_exist);
 
-            if (await _repository.AsQueryable()
+            if (request.GpsNo.HasVal() && await _repository.AsQueryable()
                 .WhereIF(request.OwnerId > 0, x => x.OwnerId == request.OwnerId)
                 .WhereIF(request.ProjectId > 0, x => x.ProjectId == request.ProjectId)
                 .Where(x => x.GpsNo == request.GpsNo)

@@ -80,6 +80,32 @@ public class DumpTruckTests(EarthworkFixture app)
         Assert.Equal("record_exist", (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
     }
 
+    [Theory]
+    [InlineData("plate")]
+    [InlineData("gps")]
+    public async Task New_trucks_without_a_plate_or_gps_number_are_not_duplicates(string key)
+    {
+        var p = $"T-NONE-{key}";
+        // The key that is not left empty is the one a third truck shares with the first.
+        object Truck(int n, long id = 0, int same = 0) => new
+        {
+            id,
+            number = key == "plate" ? "" : $"{p}-{(same > 0 ? same : n)}",
+            assetNo = $"{p}-A{n}",
+            gpsNo = key == "gps" ? "" : $"{p}-G{(same > 0 ? same : n)}",
+            projectId = 30210,
+            userId = 1
+        };
+        Assert.True(await SetAsync(Truck(1)));
+        Assert.True(await SetAsync(Truck(2)));
+        Assert.Equal(2, (await TrucksAsync("")).Count(t => t.GetProperty("assetNo").GetString()?.StartsWith($"{p}-A") == true));
+
+        // An id that names no stored truck is an insert, and the shared number is refused there.
+        var response = await _client.PostAsJsonAsync($"{Api}/set", Truck(3, 30211, same: 1));
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.Equal("record_exist", (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("code").GetString());
+    }
+
     [Fact]
     public async Task Page_sorts_by_the_requested_field_and_direction()
     {
