@@ -205,7 +205,7 @@ namespace RenneVik.Earthwork.Service
                 var result = await DeleteAsync(new KeyDumpTruckRequest { Id = request.BusinessId }, cancellationToken);
                 syncResult = result ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
             }
-            else if (request.Data.HasVal())
+            else if (!request.IsDeleted && request.Data.HasVal())
             {
                 if (request.BusinessId > 0)
                 {

@@ -136,9 +136,9 @@ public class VehicleTrackLogService : BaseService, IVehicleTrackLogService
         // the initial failed result and publishes nothing.
         if (request.IsDeleted && request.BusinessId > 0)
         {
-            syncRes = await this.DeleteAsync(new KeyVehicleTrackLogRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+            syncRes = await _repository.IsAnyAsync(x => x.Id == request.BusinessId, cancellationToken) && await this.DeleteAsync(new KeyVehicleTrackLogRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         }
-        else if (request.Data.HasVal())
+        else if (!request.IsDeleted && request.Data.HasVal())
         {
             // A positive BusinessId overrides any Id in the payload, so a resync targets the row
             // that was already created for it.

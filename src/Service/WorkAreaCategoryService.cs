@@ -147,17 +147,17 @@ public class WorkAreaCategoryService : BaseService, IWorkAreaCategoryService
     [DisplayName("同步作业面关联业务类型")]
     public virtual async Task<bool> SyncAsync(SyncRequest<SetWorkAreaCategoryRequest> request, CancellationToken cancellationToken = default)
     {
-        // Starts as a failure, so a request that is neither a valid delete nor carries data
+        // Starts as a failure, so a delete without BusinessId, or a request without data,
         // reports failure and publishes nothing.
         SyncResultRequest result = SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         if (request.IsDeleted && request.BusinessId > 0)
         {
             // DeleteAsync throws when the row does not exist, so a delete for an unknown
-            // BusinessId ends this call with an exception rather than a Fail result.
-            result = await DeleteAsync(new KeyWorkAreaCategoryRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId)
+            // BusinessId is looked up first and ends as a Fail result.
+            result = await _repository.IsAnyAsync(x => x.Id == request.BusinessId, cancellationToken) && await DeleteAsync(new KeyWorkAreaCategoryRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId)
                 : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         }
-        else if (request.Data.HasVal())
+        else if (!request.IsDeleted && request.Data.HasVal())
         {
             if (request.BusinessId > 0)
             {

@@ -519,15 +519,15 @@ namespace RenneVik.Earthwork.Service
         public virtual async Task<bool> SyncAsync(SyncRequest<SetWorkAreaRequest> request, CancellationToken cancellationToken = default)
         {
             var result = SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
-            // A delete request needs a positive BusinessId. Otherwise the item is treated as an
-            // upsert, or left as failed if it has no data.
+            // A delete request needs a positive BusinessId. Otherwise it is left as failed, as is
+            // a request with no data.
             if (request.IsDeleted && request.BusinessId > 0)
             {
                 result = await DeleteAsync(new KeyWorkAreaRequest { Id = request.BusinessId }, cancellationToken)
                     ? SyncResult.Success(request.TableName, request.Id, request.BusinessId)
                     : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
             }
-            else if (request.Data.HasVal())
+            else if (!request.IsDeleted && request.Data.HasVal())
             {
                 // BusinessId takes precedence over the Id carried in the data.
                 if (request.BusinessId > 0) request.Data.Id = request.BusinessId;

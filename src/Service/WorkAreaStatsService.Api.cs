@@ -84,9 +84,9 @@ public partial class WorkAreaStatsService : BaseService, IDynamicApiController, 
         var result = SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         if (request.IsDeleted && request.BusinessId > 0)
         {
-            result = await DeleteAsync(new KeyWorkAreaStatsRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+            result = await _repository.IsAnyAsync(x => x.Id == request.BusinessId, cancellationToken) && await DeleteAsync(new KeyWorkAreaStatsRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         }
-        else if (request.Data.HasVal())
+        else if (!request.IsDeleted && request.Data.HasVal())
         {
             // BusinessId, when set, overrides any Id carried in the data, so the sync targets the
             // row this side already knows.
@@ -128,8 +128,8 @@ public partial class WorkAreaStatsService : BaseService, IDynamicApiController, 
         if (request == null) throw Oops.Oh(ErrorCode.D1400);
 
         bool isExisted = await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken);
-        // A missing row is reported as an error, not as false, so a sync delete of an absent row
-        // throws instead of returning a failed result.
+        // A missing row is reported as an error, not as false; a sync delete of an absent row
+        // looks for it first and fails instead.
         if (!isExisted) throw Oops.Oh(ErrorCode.D2024);
 
         return await _repository.DeleteAsync(x => x.Id == request.Id, cancellationToken);

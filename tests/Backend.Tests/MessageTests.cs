@@ -101,6 +101,9 @@ public class MessageTests(EarthworkFixture app)
     {
         var resultTopic = $"msg.sync.result.{N()}";
         var rec = Make(entity, N());
+        // A delete without BusinessId stores nothing, even with data.
+        var ghost = Make(entity, N());
+        await XAddAsync($"{Topic}{entity}:Sync", new { TableName = "src", Id = 7, IsDeleted = true, Data = ghost.Body, ResultEventId = resultTopic });
         // Insert: the result names the new row.
         await XAddAsync($"{Topic}{entity}:Sync", new { TableName = "src", Id = 7, Data = rec.Body, ResultEventId = resultTopic });
         await EarthworkFixture.WaitForAsync(async () => (await StreamAsync(resultTopic)).Length == 1, "the insert result");
@@ -110,6 +113,7 @@ public class MessageTests(EarthworkFixture app)
         Assert.Equal(1, inserted.GetProperty("SyncStatus").GetInt32());
         Assert.Equal("src", inserted.GetProperty("TableName").GetString());
         Assert.Equal(7, inserted.GetProperty("Id").GetInt64());
+        Assert.Equal(0, await FindAsync(ghost));
 
         // Update by BusinessId without a ResultEventId: the row still changes (no result to publish).
         var changed = Make(entity, N());
