@@ -246,8 +246,8 @@ namespace RenneVik.Earthwork.Service
 		[NonAction]
 		public async Task<IEnumerable<AnalyzeHaulingLogResponse>> AnalyzeHaulingAsync(string deviceId, CancellationToken cancellationToken = default)
 		{
-			// This is the start of tomorrow, used as the centre of the preload window.
-			var _now = DateTime.Now.Date.AddDays(1);
+			// This is the start of today, used as the centre of the preload window.
+			var _now = DateTime.Now.Date;
 			//预加载解析记录数据，减少IO
 			var _dt = _now;
 			long? _minTime = null, _maxTime = null;
@@ -272,7 +272,7 @@ namespace RenneVik.Earthwork.Service
 					.Where(g => g.DeviceId == deviceId)
 					.Where(g => g.UpdateTime >= _minTime!.Value)
 					.Where(g => g.UpdateTime <= _maxTime!.Value)
-					.OrderByDescending(g => g.UpdateTime)
+					.OrderBy(g => g.UpdateTime)
 					.ToListAsync(cancellationToken).ConfigureAwait(false);
 			//找出需要数据
 			var analyzeTrajectory = await AnalyzeTrajectoryAsync(deviceId, cancellationToken).ConfigureAwait(false);
