@@ -202,10 +202,10 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
                     // its last area.
                     return logs;
                 }
-                else
+                else if (request.Time <= lastLog.OutTime)
                 {
-                    // The last visit is already closed and the truck is back inside the same area.
-                    // No record is produced.
+                    // The last visit is already closed and this position is not after its exit:
+                    // no record is produced. A later one opens a new visit of the same area below.
                     return default;
                 }
 
@@ -247,7 +247,8 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
         }
 
         //当前位置是否处于作业面中, 排除上次作业面
-        var currentArea = polygons.Where(p => lastInsideAreaId <= 0 || p.Key != lastInsideAreaId).Where(p => p.Value.Contains(currentPoint)).FirstOrDefault();
+        // The last area is left out only while its visit is still open.
+        var currentArea = polygons.Where(p => lastInsideAreaId <= 0 || p.Key != lastInsideAreaId || lastLog.OutTime.HasVal()).Where(p => p.Value.Contains(currentPoint)).FirstOrDefault();
 
         wrapperLines.Add(string.Format(lineFormat, "当前所在区域", currentArea.HasVal() ? currentArea.Key.ToString() : "无"));
 
