@@ -73,8 +73,9 @@ public class HaulageTests(EarthworkFixture app)
     public async Task AnalyzeHauling_turns_the_devices_track_points_into_the_trips_track()
     {
         var s = await SiteAsync([], [], areas: false);
-        var id = await TripAsync(new { truckId = s.Truck, upInTime = T0.AddMinutes(5), downOutTime = T0.AddMinutes(35), volume = 10, isValid = true });
-        foreach (var (minute, lon) in new[] { (0, 114.00), (5, 114.01), (20, 114.03), (35, 114.05) })
+        // The trip began before midnight.
+        var id = await TripAsync(new { truckId = s.Truck, upInTime = T0.AddMinutes(-85), downOutTime = T0.AddMinutes(35), volume = 10, isValid = true });
+        foreach (var (minute, lon) in new[] { (-90, 114.00), (-85, 114.01), (20, 114.03), (35, 114.05) })
             await PostAsync("vehicle-track-log/set", new { deviceId = s.Gps, updateTime = new DateTimeOffset(T0.AddMinutes(minute)).ToUnixTimeMilliseconds(), callon = lon, callat = 22.5 });
 
         await app.PublishAsync(EarthworkConst.Cap.TOPIC_HaulingLog_AnalyzeHauling, s.Gps);
@@ -146,7 +147,7 @@ public class HaulageTests(EarthworkFixture app)
     }
 
     [Theory]
-    [InlineData("O0 A5 M15 A20 M30", "A 5-15", true)] // back into the area just left: no second visit
+    [InlineData("O0 A5 M15 A10 A20", "A 5-15,A 20-open", true)] // back into the area just left: a second visit, not before the exit
     [InlineData("A10 A5 M3 M20", "A 5-20", true)] // an earlier position inside moves the entry; an earlier one outside is ignored
     [InlineData("O0 M10 E20", "", true)] // outside every area: no visit
     [InlineData("A5 M15", "", false)] // the truck's project has no work areas
