@@ -133,7 +133,7 @@ public class DumpTruck : EntityBaseDeleted, IDataEntity
     [Display(Name = "点火时长/\t毫秒数")]
     [DisplayName("点火时长/\t毫秒数")]
     [SugarColumn(ColumnDescription = "点火时长/\t毫秒数", DefaultValue = "0")]
-    public virtual int Totalacc { get; set; } = default!;
+    public virtual long Totalacc { get; set; } = default!;
 
     /// <summary>
     /// 所属所有者 Id 

@@ -69,7 +69,7 @@ app.MapPost("/webapi", async (string action, HttpRequest http) =>
                 {
                     Day = day.ToString("yyyy-MM-dd"),
                     TotalDistance = Math.Round(pairs.Sum(p => Geo.Metres(p.First, p.Second)), 1),
-                    TotalAcc = (int)pairs.Where(p => p.First.Acc).Sum(p => (p.Second.Time - p.First.Time).TotalMilliseconds),
+                    TotalAcc = (long)pairs.Where(p => p.First.Acc).Sum(p => (p.Second.Time - p.First.Time).TotalMilliseconds),
                 });
             }
             return Results.Ok(new { Records = days });

@@ -44,7 +44,7 @@ public class DumpTruckItemResponse
     public double Totaldistance { get; set; }
 
     /// <summary>点火时长/毫秒数</summary>
-    public int Totalacc { get; set; }
+    public long Totalacc { get; set; }
 
     /// <summary>所属所有者 Id</summary>
     public long OwnerId { get; set; }

@@ -24,5 +24,5 @@ public class MileageDetailItem
     /// <summary>
     /// 点火时长（毫秒）
     /// </summary>
-    public int TotalAcc { get; set; }
+    public long TotalAcc { get; set; }
 }
