@@ -105,7 +105,7 @@ namespace RenneVik.Earthwork.Service
 			// through and leaves the result as Fail.
 			if (request.IsDeleted && request.BusinessId > 0)
 			{
-				result = await _repository.IsAnyAsync(x => x.Id == request.BusinessId, cancellationToken).ConfigureAwait(false) && await DeleteAsync(new KeyHaulingLogRequest { Id = request.BusinessId }, cancellationToken).ConfigureAwait(false)
+				result = await _repository.DeleteAsync(x => x.Id == request.BusinessId, cancellationToken).ConfigureAwait(false)
 					? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
 			}
 			else if (!request.IsDeleted && request.Data.HasVal())
@@ -188,8 +188,8 @@ namespace RenneVik.Earthwork.Service
 			{
 				throw Oops.Oh(ErrorCode.Error);
 			}
-			// A missing record throws NotResult instead of returning false; SyncAsync looks for the
-			// record first.
+			// A missing record throws NotResult instead of returning false; SyncAsync deletes
+			// through the repository, which answers false.
 			if (!await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken).ConfigureAwait(false))
 			{
 				throw Oops.Oh(ErrorCode.NotResult);

@@ -176,7 +176,7 @@ public class TruckLogService : BaseService, IDynamicApiController, ITruckLogServ
         //删除
         if (request.IsDeleted && request.BusinessId > 0)
         {
-            syncResult = await _repository.IsAnyAsync(x => x.Id == request.BusinessId, cancellationToken) && (await DeleteAsync(new KeyTruckLogRequest() { Id = request.BusinessId }, cancellationToken)) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+            syncResult = (await _repository.DeleteAsync(x => x.Id == request.BusinessId, cancellationToken)) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         }
         //新增/更新
         else if (!request.IsDeleted && request.Data.HasVal())

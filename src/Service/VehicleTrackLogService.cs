@@ -136,7 +136,7 @@ public class VehicleTrackLogService : BaseService, IVehicleTrackLogService
         // the initial failed result and publishes nothing.
         if (request.IsDeleted && request.BusinessId > 0)
         {
-            syncRes = await _repository.IsAnyAsync(x => x.Id == request.BusinessId, cancellationToken) && await this.DeleteAsync(new KeyVehicleTrackLogRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+            syncRes = await _repository.DeleteAsync(x => x.Id == request.BusinessId, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         }
         else if (!request.IsDeleted && request.Data.HasVal())
         {

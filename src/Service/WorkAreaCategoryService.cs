@@ -152,9 +152,9 @@ public class WorkAreaCategoryService : BaseService, IWorkAreaCategoryService
         SyncResultRequest result = SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         if (request.IsDeleted && request.BusinessId > 0)
         {
-            // DeleteAsync throws when the row does not exist, so a delete for an unknown
-            // BusinessId is looked up first and ends as a Fail result.
-            result = await _repository.IsAnyAsync(x => x.Id == request.BusinessId, cancellationToken) && await DeleteAsync(new KeyWorkAreaCategoryRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId)
+            // DeleteAsync throws when the row does not exist, so the sync deletes through the
+            // repository and an unknown BusinessId ends as a Fail result.
+            result = await _repository.DeleteAsync(x => x.Id == request.BusinessId, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId)
                 : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         }
         else if (!request.IsDeleted && request.Data.HasVal())

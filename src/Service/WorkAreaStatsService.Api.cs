@@ -84,7 +84,7 @@ public partial class WorkAreaStatsService : BaseService, IDynamicApiController, 
         var result = SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         if (request.IsDeleted && request.BusinessId > 0)
         {
-            result = await _repository.IsAnyAsync(x => x.Id == request.BusinessId, cancellationToken) && await DeleteAsync(new KeyWorkAreaStatsRequest { Id = request.BusinessId }, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+            result = await _repository.DeleteAsync(x => x.Id == request.BusinessId, cancellationToken) ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
         }
         else if (!request.IsDeleted && request.Data.HasVal())
         {
@@ -128,8 +128,8 @@ public partial class WorkAreaStatsService : BaseService, IDynamicApiController, 
         if (request == null) throw Oops.Oh(ErrorCode.D1400);
 
         bool isExisted = await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken);
-        // A missing row is reported as an error, not as false; a sync delete of an absent row
-        // looks for it first and fails instead.
+        // A missing row is reported as an error, not as false; a sync delete goes to the
+        // repository, so an absent row fails instead.
         if (!isExisted) throw Oops.Oh(ErrorCode.D2024);
 
         return await _repository.DeleteAsync(x => x.Id == request.Id, cancellationToken);
