@@ -47,7 +47,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(ReceiveDumpTruckRequest))]
         public virtual Task SetAsync(ReceiveDumpTruckRequest request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SetAsync(request.Adapt<SetDumpTruckRequest>(), cancellationToken));
         }
 
@@ -59,7 +59,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SyncRequest<SetDumpTruckRequest>))]
         public virtual Task SyncAsync(SyncRequest<SetDumpTruckRequest> request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SyncAsync(request, cancellationToken));
         }
 
@@ -71,7 +71,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(KeyDumpTruckRequest))]
         public virtual Task DeleteAsync(KeyDumpTruckRequest request, CancellationToken cancellationToken = default)
         {
-            //2、删除数据
+            //删除数据
             return ExecuteAsync(async service => await service.DeleteAsync(request, cancellationToken));
         }
 
@@ -95,7 +95,7 @@ namespace RenneVik.Earthwork.Service
         public virtual async Task MileageDetail(CancellationToken cancellationToken = default)
         {
 
-            //3、分析每天的数据
+            //分析每天的数据
             await ExecuteAsync(async service =>
             {
                 // An empty or missing result ends the handler without publishing anything.
@@ -125,7 +125,7 @@ namespace RenneVik.Earthwork.Service
             // Handles the messages that MileageDetail publishes, one item per call.
             return ExecuteAsync(async service =>
             {
-                //2、分析数据
+                //分析数据
                 await service.AnalyzeMileageDetailAsync(request, cancellationToken);
 
             });
@@ -143,7 +143,7 @@ namespace RenneVik.Earthwork.Service
             // publishers must match it exactly.
             return ExecuteAsync(async service =>
             {
-                //2、分析数据
+                //分析数据
                 return await service.Receive51GpsForwardAsync(request, cancellationToken);
             });
         }

@@ -33,7 +33,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(string))]
         public virtual async Task AnalyzeHaulingAsync(string deviceId, CancellationToken cancellationToken = default)
         {
-            //2、保存数据
+            //保存数据
             await ExecuteAsync(async service =>
             {
                 // The deviceId is the payload that VehicleTrackLogSubscriberService publishes
@@ -41,7 +41,7 @@ namespace RenneVik.Earthwork.Service
                 var responses = await service.AnalyzeHaulingAsync(deviceId, cancellationToken);
                 if (responses.HasVal())
                 {
-                    //3、发送消息
+                    //发送消息
                     foreach (var response in responses)
                     {
                         // Only a record whose UpInTime is strictly earlier than DownOutTime is
@@ -86,7 +86,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SetHaulingLogRequest))]
         public virtual Task SetAsync(SetHaulingLogRequest request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SetAsync(request, cancellationToken));
         }
 
@@ -98,7 +98,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SyncRequest<SetHaulingLogRequest>))]
         public virtual Task SyncAsync(SyncRequest<SetHaulingLogRequest> request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SyncAsync(request, cancellationToken));
         }
 
@@ -110,7 +110,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(KeyHaulingLogRequest))]
         public virtual Task DeleteAsync(KeyHaulingLogRequest request, CancellationToken cancellationToken = default)
         {
-            //2、删除数据
+            //删除数据
             return ExecuteAsync(async service => await service.DeleteAsync(request, cancellationToken));
         }
     }

@@ -39,7 +39,7 @@ namespace RenneVik.Earthwork.Service
         public virtual Task WriteAsync(SetTruckPositionRequest request, CancellationToken cancellationToken = default)
         {
 
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.WriteAsync(request, cancellationToken));
         }
     }

@@ -34,7 +34,7 @@ namespace RenneVik.Earthwork.Service
         [DisplayName("获取设备的实时数据")]
         public virtual async Task GetVehicleTrackLogAsync(CancellationToken cancellationToken = default)
         {
-            //2、保存数据
+            //保存数据
             await ExecuteAsync(async service =>
             {
                 // This topic carries no payload; each response it returns becomes its own analysis
@@ -44,7 +44,7 @@ namespace RenneVik.Earthwork.Service
                 {
                     return;
                 }
-                //3、发送消息
+                //发送消息
                 foreach (var response in responses)
                 {
                     // One message per device response means each device is analysed and retried
@@ -61,21 +61,21 @@ namespace RenneVik.Earthwork.Service
         [Description("获取设备的实时数据")]
         public virtual async Task AnalyzeVehicleTrackLogAsync(AnalyzeVehicleTrackLogResponse request, CancellationToken cancellationToken = default)
         {
-            //2、保存数据
+            //保存数据
             await ExecuteAsync(async service =>
             {
                 // The result is sent as the deviceId payload of the AnalyzeHauling topic, which is
                 // the next step in the chain.
-                var log = await service.AnalyzeVehicleTrackLogAsync(request, cancellationToken);
+                var deviceId = await service.AnalyzeVehicleTrackLogAsync(request, cancellationToken);
                 // An empty result stops the chain here, so no haulage analysis runs for this
                 // message.
-                if (log.IsEmpty())
+                if (deviceId.IsEmpty())
                 {
                     return;
                 }
 
-                //3、发送消息
-                await _capPublisher.PublishAsync(EarthworkConst.Cap.TOPIC_HaulingLog_AnalyzeHauling, log, callbackName: null, cancellationToken);
+                //发送消息
+                await _capPublisher.PublishAsync(EarthworkConst.Cap.TOPIC_HaulingLog_AnalyzeHauling, deviceId, callbackName: null, cancellationToken);
             });
         }
 
@@ -95,7 +95,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SetVehicleTrackLogRequest))]
         public virtual Task SetAsync(SetVehicleTrackLogRequest request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SetAsync(request, cancellationToken));
         }
 
@@ -107,7 +107,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SyncRequest<SetVehicleTrackLogRequest>))]
         public virtual Task SyncAsync(SyncRequest<SetVehicleTrackLogRequest> request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SyncAsync(request, cancellationToken));
         }
 
@@ -119,7 +119,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(KeyVehicleTrackLogRequest))]
         public virtual Task DeleteAsync(KeyVehicleTrackLogRequest request, CancellationToken cancellationToken = default)
         {
-            //2、删除数据
+            //删除数据
             return ExecuteAsync(async service => await service.DeleteAsync(request, cancellationToken));
         }
     }

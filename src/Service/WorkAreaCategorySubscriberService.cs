@@ -33,7 +33,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SetWorkAreaCategoryRequest))]
         public virtual Task SetAsync(SetWorkAreaCategoryRequest request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SetAsync(request, cancellationToken));
         }
 
@@ -45,7 +45,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SyncRequest<SetWorkAreaCategoryRequest>))]
         public virtual Task SyncAsync(SyncRequest<SetWorkAreaCategoryRequest> request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SyncAsync(request, cancellationToken));
         }
 
@@ -57,7 +57,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(KeyWorkAreaCategoryRequest))]
         public virtual Task DeleteAsync(KeyWorkAreaCategoryRequest request, CancellationToken cancellationToken = default)
         {
-            //2、删除数据
+            //删除数据
             return ExecuteAsync(async service => await service.DeleteAsync(request, cancellationToken));
         }
     }

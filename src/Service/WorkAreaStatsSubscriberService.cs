@@ -47,7 +47,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SetWorkAreaStatsRequest))]
         public virtual Task SetAsync(SetWorkAreaStatsRequest request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SetAsync(request, cancellationToken));
         }
 
@@ -59,7 +59,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SyncRequest<SetWorkAreaStatsRequest>))]
         public virtual Task SyncAsync(SyncRequest<SetWorkAreaStatsRequest> request, CancellationToken cancellationToken = default)
         {
-            //2、设置数据
+            //设置数据
             return ExecuteAsync(async service => await service.SyncAsync(request, cancellationToken));
         }
 
@@ -71,7 +71,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(KeyWorkAreaStatsRequest))]
         public virtual Task DeleteAsync(KeyWorkAreaStatsRequest request, CancellationToken cancellationToken = default)
         {
-            //2、删除数据
+            //删除数据
             return ExecuteAsync(async service => await service.DeleteAsync(request, cancellationToken));
         }
     }

@@ -28,7 +28,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(long))]
         public virtual Task SyncGeoFenceAsync(long id, CancellationToken cancellationToken = default)
         {
-            //2、同步数据
+            //同步数据
             return ExecuteAsync(async service => await service.SyncGeoFenceAsync(id, cancellationToken));
         }
 
@@ -40,7 +40,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(long))]
         public virtual Task UpdateOutIdAsync(KeyValue<long, int> item, CancellationToken cancellationToken = default)
         {
-            //2、同步数据
+            //同步数据
             return ExecuteAsync(async service => await service.UpdateOutIdAsync(item, cancellationToken));
         }
 
@@ -57,7 +57,7 @@ namespace RenneVik.Earthwork.Service
         [Produces(typeof(SetWorkAreaRequest))]
         public virtual Task SetAsync(SetWorkAreaRequest request, CancellationToken cancellationToken = default)
 		{
-			//2、设置数据
+			//设置数据
 			return ExecuteAsync(async service => await service.SetAsync(request, cancellationToken));
 		}
 
@@ -69,7 +69,7 @@ namespace RenneVik.Earthwork.Service
 		[Produces(typeof(SyncRequest<SetWorkAreaRequest>))]
 		public virtual Task SyncAsync(SyncRequest<SetWorkAreaRequest> request, CancellationToken cancellationToken = default)
 		{
-			//2、设置数据
+			//设置数据
 			return ExecuteAsync(async service => await service.SyncAsync(request, cancellationToken));
 		}
 
@@ -81,7 +81,7 @@ namespace RenneVik.Earthwork.Service
 		[Produces(typeof(KeyWorkAreaRequest))]
 		public virtual Task DeleteAsync(KeyWorkAreaRequest request, CancellationToken cancellationToken = default)
 		{
-			//2、删除数据
+			//删除数据
 			return ExecuteAsync(async service => await service.DeleteAsync(request, cancellationToken));
 		}
 	}
