@@ -71,11 +71,10 @@ namespace RenneVik.Earthwork.Service
         [HttpPost]
         public virtual async Task<IEnumerable<DumpTruckItemResponse>> GetListAsync(ListDumpTruckRequest request, CancellationToken cancellationToken = default)
         {
-            var items = await _repository.AsQueryable()
+            return await _repository.AsQueryable()
                 .OrderByDescending(x => x.ModifyTime)
                 .Select<DumpTruckItemResponse>()
                 .ToListAsync(cancellationToken);
-            return items;
         }
 
 
@@ -119,40 +118,36 @@ namespace RenneVik.Earthwork.Service
             // and the request falls through to an insert.
             if (request.Id == 0 && request.AssetNo.HasVal())
             {
-                var id = await _repository.AsQueryable()
+                request.Id = await _repository.AsQueryable()
                     .WhereIF(request.OwnerId > 0, x => x.OwnerId == request.OwnerId)
                     .WhereIF(request.ProjectId > 0, x => x.ProjectId == request.ProjectId)
                     .Where(x => x.AssetNo == request.AssetNo)
                     .Select(x => x.Id)
                     .FirstAsync(cancellationToken);
-                request.Id = id;
             }
             if (request.Id == 0 && request.Number.HasVal())
             {
-                var id = await _repository.AsQueryable()
+                request.Id = await _repository.AsQueryable()
                     .WhereIF(request.OwnerId > 0, x => x.OwnerId == request.OwnerId)
                     .WhereIF(request.ProjectId > 0, x => x.ProjectId == request.ProjectId)
                     .Where(x => x.Number == request.Number)
                     .Select(x => x.Id)
                     .FirstAsync(cancellationToken);
-                request.Id = id;
             }
             if (request.Id == 0 && request.GpsNo.HasVal())
             {
-                var id = await _repository.AsQueryable()
+                request.Id = await _repository.AsQueryable()
                     .WhereIF(request.OwnerId > 0, x => x.OwnerId == request.OwnerId)
                     .WhereIF(request.ProjectId > 0, x => x.ProjectId == request.ProjectId)
                     .Where(x => x.GpsNo == request.GpsNo)
                     .Select(x => x.Id)
                     .FirstAsync(cancellationToken);
-                request.Id = id;
             }
             // An Id that is positive but names no stored row is not rejected. It becomes an
             // insert, and the insert replaces request.Id with the newly generated key.
             if (request.Id > 0)
             {
-                var any = await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken);
-                if (any)
+                if (await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken))
                 {
                     result = await UpdateAsync(request, cancellationToken);
                 }
@@ -215,8 +210,7 @@ namespace RenneVik.Earthwork.Service
                 }
                 if (request.Data.Id > 0)
                 {
-                    var any = await _repository.IsAnyAsync(x => x.Id == request.Data.Id, cancellationToken);
-                    if (any)
+                    if (await _repository.IsAnyAsync(x => x.Id == request.Data.Id, cancellationToken))
                     {
                         request.BusinessId = request.Data.Id;
                         var result = await UpdateAsync(request.Data, cancellationToken);
@@ -224,24 +218,24 @@ namespace RenneVik.Earthwork.Service
                     }
                     else
                     {
-                        var (any2, _id) = await AddAsync(request.Data, cancellationToken);
-                        if (any2)
+                        var (isAdded, id) = await AddAsync(request.Data, cancellationToken);
+                        if (isAdded)
                         {
                             // On a successful insert, BusinessId is set to the new key so that the
                             // result reported back links the source row to this record.
-                            request.BusinessId = _id;
+                            request.BusinessId = id;
                         }
-                        syncResult = any2 ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+                        syncResult = isAdded ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
                     }
                 }
                 else
                 {
-                    var (any2, _id) = await AddAsync(request.Data, cancellationToken);
-                    if (any2)
+                    var (isAdded, id) = await AddAsync(request.Data, cancellationToken);
+                    if (isAdded)
                     {
-                        request.BusinessId = _id;
+                        request.BusinessId = id;
                     }
-                    syncResult = any2 ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+                    syncResult = isAdded ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
                 }
             }
             // A result is published only for a successful sync with a result event id. Failures,
@@ -277,8 +271,7 @@ namespace RenneVik.Earthwork.Service
 
             // This is a soft delete: the row is marked as deleted through FakeDeleteAsync rather
             // than removed. A missing id raises item_invalid.
-            var result = await _repository.FakeDeleteAsync(item, cancellationToken);
-            return result > 0;
+            return await _repository.FakeDeleteAsync(item, cancellationToken) > 0;
         }
 
 
@@ -391,12 +384,11 @@ namespace RenneVik.Earthwork.Service
         [DisplayName("获取正常的车辆列表")]
         public async Task<IEnumerable<ValueText<long>>> GetEffectiveItems(CancellationToken cancellationToken = default)
         {
-            var items = await _repository.AsQueryable()
+            return await _repository.AsQueryable()
                 .Where(x => x.IsDisabled == false)
                 .Select(s => new ValueText<long> { Value = s.Id, Text = s.Number })
                 .ToListAsync(cancellationToken)
                 .ConfigureAwait(false);
-            return items;
         }
 
         /// <summary>
@@ -440,19 +432,19 @@ namespace RenneVik.Earthwork.Service
         [DisplayName("获取车辆得实时位置")]
         public async Task GetLastPositionAsync(CancellationToken cancellationToken = default)
         {
-            var gpsNos = await _repository.AsQueryable().Where(x => x.IsDisabled == false && SqlFunc.IsNullOrEmpty(x.GpsNo) == false).ToListAsync(cancellationToken).ConfigureAwait(false);
-            if (!gpsNos.HasVal())
+            var trucks = await _repository.AsQueryable().Where(x => x.IsDisabled == false && SqlFunc.IsNullOrEmpty(x.GpsNo) == false).ToListAsync(cancellationToken).ConfigureAwait(false);
+            if (!trucks.HasVal())
             {
                 return;
             }
             var gpsClient = _provider.GetRequiredService<IGps51Client>();
             // Trucks that share a GPS number are sent to the provider only once. Each of those
             // trucks still receives the same position below.
-            var deviceIds = gpsNos.Select(s => s.GpsNo).Distinct();
+            var deviceIds = trucks.Select(s => s.GpsNo).Distinct();
             var response = await gpsClient.GetLastPositionAsync(0, deviceIds, cancellationToken);
             LastPositionResult? _position = null;
             IList<SetTruckPositionRequest> truckPositions = new List<SetTruckPositionRequest>();
-            foreach (var item in gpsNos)
+            foreach (var item in trucks)
             {
                 // When a device returns several positions, the one with the latest
                 // ValidPositionTime is used.
@@ -485,7 +477,7 @@ namespace RenneVik.Earthwork.Service
             // All active GPS trucks are written in a single batch update. The position logs are
             // published only after that update reports a change.
             var result = await _repository
-                .AsUpdateable(gpsNos)
+                .AsUpdateable(trucks)
                 .UpdateColumns(it => new
                 {
                     it.CurrentPosition,
@@ -537,7 +529,7 @@ namespace RenneVik.Earthwork.Service
         public async Task AnalyzeMileageDetailAsync(AnalyzeMileageDetailResponse request, CancellationToken cancellationToken = default)
         {
             var gpsClient = _provider.GetRequiredService<IGps51Client>();
-            var response = await gpsClient.QueryMileageDetailAsync(new Gps51.Request.MileageDetailRequest { DeviceId = request.GpsNo, BeginDate = request.BeginDate, EndDate = request.EndDate }, cancellationToken);
+            var response = await gpsClient.QueryMileageDetailAsync(new MileageDetailRequest { DeviceId = request.GpsNo, BeginDate = request.BeginDate, EndDate = request.EndDate }, cancellationToken);
             if (!response.HasVal() || !response.Records.HasVal())
             {
                 return;

@@ -72,22 +72,22 @@ namespace RenneVik.Earthwork.Service
 			{
 				throw Oops.Oh(ErrorCode.Error);
 			}
-			var _b = false;
+			var result = false;
 			// Only positive ids are checked for existence; otherwise the request is always
 			// inserted as new.
 			if (request.Id > 0)
 			{
-				_b = await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken).ConfigureAwait(false);
+				result = await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken).ConfigureAwait(false);
 			}
-			if (_b)
+			if (result)
 			{
-				_b = await UpdateAsync(request, cancellationToken);
+				result = await UpdateAsync(request, cancellationToken);
 			}
 			else
 			{
-				(_b, _) = await AddAsync(request, cancellationToken);
+				(result, _) = await AddAsync(request, cancellationToken);
 			}
-			return _b;
+			return result;
 		}
 
 		/// <summary>
@@ -115,12 +115,12 @@ namespace RenneVik.Earthwork.Service
 					// The business id takes priority over any id carried in the payload.
 					request.Data.Id = request.BusinessId;
 				}
-				bool _b = request.Data.Id > 0;
-				if (_b)
+				bool isExisted = request.Data.Id > 0;
+				if (isExisted)
 				{
-					_b = await _repository.IsAnyAsync(x => x.Id == request.Data.Id, cancellationToken);
+					isExisted = await _repository.IsAnyAsync(x => x.Id == request.Data.Id, cancellationToken);
 				}
-				if (_b)
+				if (isExisted)
 				{
 					// BusinessId is rewritten to the payload id so the published result refers to
 					// the existing record.
@@ -130,14 +130,14 @@ namespace RenneVik.Earthwork.Service
 				}
 				else
 				{
-					var (_flag, _id) = await AddAsync(request.Data, cancellationToken);
-					if (_flag)
+					var (isAdded, id) = await AddAsync(request.Data, cancellationToken);
+					if (isAdded)
 					{
 						// After an insert, the new id becomes the business id reported back to the
 						// sender.
-						request.BusinessId = _id;
+						request.BusinessId = id;
 					}
-					result = _flag ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
+					result = isAdded ? SyncResult.Success(request.TableName, request.Id, request.BusinessId) : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
 				}
 			}
 			// A result is published only on success and only when a reply event id is given;

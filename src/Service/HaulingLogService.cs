@@ -61,7 +61,7 @@ namespace RenneVik.Earthwork.Service
 			{
 				// Type 0 matches records by calendar day and any other type by month, so the same
 				// MinDate selects e.g. "2024-03-15" or "202403".
-				var _format = request.Type == 0 ? "yyyy-MM-dd" : "yyyyMM";
+				var _format = request.Type == (int)DateFilterType.日期筛选 ? "yyyy-MM-dd" : "yyyyMM";
 				if (!request.MinDate.HasValue)
 				{
 					// A missing MinDate defaults to the current day or month, depending on the
@@ -100,14 +100,13 @@ namespace RenneVik.Earthwork.Service
 		public async Task<IPagedList<WorkTrajectoryResponse>> GetWorkTrajectoryPageAsync(PageTrackFilterRequest request, CancellationToken cancellationToken = default)
 		{
 			RefAsync<int> total = 0;
-			PageTrackFilterRequest? _request = request;
 			// Each bound accepts a trip if either the load-in or the unload-out time satisfies it,
 			// so trips that only partly overlap the range are still returned.
 			var _items = await _repository.AsQueryable()
 				 .InnerJoin<DumpTruck>((g, d) => d.Id == g.TruckId)
-				 .Where(g => g.UpAreaId == _request.WorkAreaId || g.DownAreaId == _request.WorkAreaId)
-				 .Where((g, d) => g.UpInTime >= _request.MinDate || g.DownOutTime >= _request.MinDate)
-				 .Where((g, d) => g.UpInTime <= _request.MaxDate || g.DownOutTime <= _request.MaxDate)
+				 .Where(g => g.UpAreaId == request.WorkAreaId || g.DownAreaId == request.WorkAreaId)
+				 .Where((g, d) => g.UpInTime >= request.MinDate || g.DownOutTime >= request.MinDate)
+				 .Where((g, d) => g.UpInTime <= request.MaxDate || g.DownOutTime <= request.MaxDate)
 				 .Select((g, d) => new WorkTrajectoryResponse
 				 {
 					 Id = g.Id,
@@ -121,8 +120,8 @@ namespace RenneVik.Earthwork.Service
 			PagedList<WorkTrajectoryResponse> res = new()
 			{
 				Items = _items,
-				Page = _request.Page,
-				PageSize = _request.Size,
+				Page = request.Page,
+				PageSize = request.Size,
 				Total = total
 			};
 			return res;
@@ -227,14 +226,10 @@ namespace RenneVik.Earthwork.Service
 				{ "运行轨迹",nameof(WorkTrajectoryResponse.Tracks)}
 			};
 			var excel = await ExportExcel([.. _items.Items], dictHead, cancellationToken).ConfigureAwait(false);
-			var stream = new MemoryStream();
-			stream.Write(excel, 0, excel.Length);
-			var fileContent = new FileContentResult(stream.ToArray(), "application/octet-stream")
+			return new FileContentResult(excel, "application/octet-stream")
 			{
 				FileDownloadName = $"{DateTime.Now:yyyyMMddHHmmss}.xlsx"
 			};
-			await stream.FlushAsync(cancellationToken).ConfigureAwait(false);
-			return fileContent;
 		}
 
 		/// <summary>
@@ -249,11 +244,10 @@ namespace RenneVik.Earthwork.Service
 			// This is the start of today, used as the centre of the preload window.
 			var _now = DateTime.Now.Date;
 			//预加载解析记录数据，减少IO
-			var _dt = _now;
 			long? _minTime = null, _maxTime = null;
 			// The window covers three whole days around _now, each widened by 5 minutes; with _now
 			// at day D the range runs from D-1 00:00 minus 5 min to D+1 23:59:59 plus 5 min.
-			foreach (var _item in new DateTime[] { _dt.AddDays(-1), _dt, _dt.AddDays(1) })
+			foreach (var _item in new DateTime[] { _now.AddDays(-1), _now, _now.AddDays(1) })
 			{
 				var _min = new DateTime(_item.Year, _item.Month, _item.Day) - TimeSpan.FromMinutes(5);
 				if (!_minTime.HasValue || _min.ToUnixTimeMilliseconds() < _minTime.Value)
@@ -316,19 +310,19 @@ namespace RenneVik.Earthwork.Service
 		[NonAction]
 		public async Task AnalyzeOilManHourByTimeAsync(AnalyzeHaulingLogResponse request, CancellationToken cancellationToken = default)
 		{
-			var _map = await _provider.GetRequiredService<IGps51Client>().QueryReportOilManHourByTime(new()
+			var _report = await _provider.GetRequiredService<IGps51Client>().QueryReportOilManHourByTime(new()
 			{
 				DeviceIds = [request.GpsNo],
 				BeginDate = request.UpInTime,
 				EndDate = request.DownOutTime
 			}, cancellationToken).ConfigureAwait(false);
 			// If any record lacks a summary the whole update is skipped without an error.
-			if (!_map.HasVal() || !_map.Records.HasVal() || _map.Records.Any(g => !g.Summary.HasVal()))
+			if (!_report.HasVal() || !_report.Records.HasVal() || _report.Records.Any(g => !g.Summary.HasVal()))
 			{
 				return;
 			}
 			// Only the first record's summary is used, since the query asked for a single device.
-			Summary _summary = _map.Records.FirstOrDefault()!.Summary;
+			Summary _summary = _report.Records.FirstOrDefault()!.Summary;
 			var _updater = _repository.AsUpdateable(new HaulingLog
 			{
 				Id = request.Id,

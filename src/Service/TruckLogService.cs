@@ -52,7 +52,7 @@ public class TruckLogService : BaseService, IDynamicApiController, ITruckLogServ
                 rs = await _repository.InsertAsync(log, cancellationToken);
                 if (!rs)
                     break;
-                rs = await WirteHaulingLogAsync(log, cancellationToken);
+                rs = await WriteHaulingLogAsync(log, cancellationToken);
             }
             else
             {
@@ -68,7 +68,7 @@ public class TruckLogService : BaseService, IDynamicApiController, ITruckLogServ
                 // A failed update stops the loop before any trip is built from this record.
                 if (!rs)
                     break;
-                rs = await WirteHaulingLogAsync(log, cancellationToken);
+                rs = await WriteHaulingLogAsync(log, cancellationToken);
             }
         }
 
@@ -265,7 +265,7 @@ public class TruckLogService : BaseService, IDynamicApiController, ITruckLogServ
     /// <param name="log">土方车工作日志</param>
     /// <param name="cancellationToken">取消令牌</param>
     /// <returns></returns>
-    private async Task<bool> WirteHaulingLogAsync(TruckLog log, CancellationToken cancellationToken = default)
+    private async Task<bool> WriteHaulingLogAsync(TruckLog log, CancellationToken cancellationToken = default)
     {
         bool rs = true;
         // Only valid visits of the same owner, project and truck count, so a visit saved as
@@ -284,20 +284,17 @@ public class TruckLogService : BaseService, IDynamicApiController, ITruckLogServ
         // success so the caller's write still counts as done.
         if (logs != null && logs.Count() > 1)
         {
-            var olds = new List<TruckLog>();
             // The query returned the newest two visits first; reordering by InTime makes "first"
             // the loading visit and "second" the unloading one, which the category rules and
             // duration below depend on.
-            olds.AddRange(logs.OrderBy(o => o.InTime));
-            logs = olds;
+            logs = [.. logs.OrderBy(o => o.InTime)];
             var _haulingLogRepository = _provider.GetRequiredService<ISqlSugarRepository<HaulingLog>>();
             var _dumpTruckRepository = _provider.GetRequiredService<ISqlSugarRepository<DumpTruck>>();
             var _workAreaCategoryRepository = _provider.GetRequiredService<ISqlSugarRepository<DataEntity.WorkAreaCategory>>();
             var dumpTruck = await _dumpTruckRepository.GetByIdAsync(log.TruckId, cancellationToken);
             var first = logs.ElementAt(0);
             var second = logs.ElementAt(1);
-            bool isInsert = true;
-            if (dumpTruck.HasVal() && first.HasVal() && second.HasVal() && isInsert)
+            if (dumpTruck.HasVal() && first.HasVal() && second.HasVal())
             {
                 rs = false;
                 // An existing trip is matched on the exact pair of visit ids. A later edit to

@@ -51,8 +51,7 @@ public class VehicleTrackLogService : BaseService, IVehicleTrackLogService
     [DisplayName("获取车辆行驶轨迹分页列表")]
     public virtual async Task<IPagedList<VehicleTrackLogItemResponse>> PageAsync(PageVehicleTrackLogRequest request, CancellationToken cancellationToken = default)
     {
-        var query = _repository.AsQueryable().OrderBuilder(request);
-        return await query.ToPagedListAsync<DataEntity.VehicleTrackLog, VehicleTrackLogItemResponse>(request, cancellationToken);
+        return await _repository.AsQueryable().OrderBuilder(request).ToPagedListAsync<DataEntity.VehicleTrackLog, VehicleTrackLogItemResponse>(request, cancellationToken);
     }
 
     /// <summary>
@@ -65,9 +64,7 @@ public class VehicleTrackLogService : BaseService, IVehicleTrackLogService
     public virtual async Task<IEnumerable<VehicleTrackLogItemResponse>> GetListAsync(ListVehicleTrackLogRequest request, CancellationToken cancellationToken = default)
     {
         // The request's filters are not applied, so every row in the table is returned.
-        var query = _repository.AsQueryable().Select<VehicleTrackLogItemResponse>();
-        var list = await query.ToListAsync(cancellationToken);
-        return (IEnumerable<VehicleTrackLogItemResponse>)list;
+        return await _repository.AsQueryable().Select<VehicleTrackLogItemResponse>().ToListAsync(cancellationToken);
     }
 
     /// <summary>
@@ -219,15 +216,14 @@ public class VehicleTrackLogService : BaseService, IVehicleTrackLogService
             DateTime dtNow = DateTime.Now;
             // The start is the local midnight of the current day, formatted and parsed back. For
             // example, 14:35 on some day gives 00:00:00 of that same day.
-            DateTime beginTime = DateTime.Parse(dtNow.ToString($"yyyy-MM-dd 00:00:00"));
+            DateTime beginTime = DateTime.Parse(dtNow.ToString("yyyy-MM-dd 00:00:00"));
             DateTime endTime = DateTime.Now;
-            string key = string.Empty;
             foreach(var device in devices)
             {
                 // The cache key is per GPS device number, and AnalyzeVehicleTrackLogAsync writes
                 // it under the same format. Both strings must change together, or every device
                 // restarts from midnight each run.
-                key = $"Gps51:VEHICLE_TRACK_KEY:{device.Text}";
+                var key = $"Gps51:VEHICLE_TRACK_KEY:{device.Text}";
                 var tb = beginTime;
                 // The cached time is used only when it is later than today's midnight. A time left
                 // from an earlier day falls back to midnight, so a window never spans more than
