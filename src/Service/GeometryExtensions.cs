@@ -6,7 +6,7 @@ namespace RenneVik.Earthwork.Service;
 /// <summary>
 /// 几何图形扩展方法
 /// </summary>
-internal static class GeometryExtentions
+internal static class GeometryExtensions
 {
     /// <summary>
     /// 几何图形转坐标点集合
@@ -22,14 +22,13 @@ internal static class GeometryExtentions
         }
         // The projection is deferred, so each enumeration reads geometry.Coordinates again and
         // builds new points. Z and M come through as NaN for coordinates without those ordinates.
-        var items = geometry.Coordinates.Select(s => new CoordinatePoint
+        return geometry.Coordinates.Select(s => new CoordinatePoint
         {
             X = s.X,
             Y = s.Y,
             Z = s.Z,
             M = s.M
         });
-        return items;
     }
 
     /// <summary>

@@ -19,12 +19,12 @@ public class WorkAreaCategoryService : BaseService, IWorkAreaCategoryService
     /// 设置作业面关联业务类型
     ///</summary>
     /// <param name="wAId">作业面Id</param>
-    /// <param name="Categorys">关联业务分类标识</param>
+    /// <param name="categories">关联业务分类标识</param>
     /// <param name="cancellationToken">取消任务标识</param>
     /// <returns></returns>
     [DisplayName("新增作业面关联业务类型信息")]
     [NonAction]
-    public async Task<bool> SetAsync(long wAId, IEnumerable<RenneVik.Enums.WorkAreaCategory> Categorys, CancellationToken cancellationToken = default)
+    public async Task<bool> SetAsync(long wAId, IEnumerable<RenneVik.Enums.WorkAreaCategory> categories, CancellationToken cancellationToken = default)
     {
         // A non-positive work area id is treated as nothing to do and still reports success.
         if (wAId <= 0) return true;
@@ -36,9 +36,9 @@ public class WorkAreaCategoryService : BaseService, IWorkAreaCategoryService
         }
         // An empty or missing list leaves the work area with no types after the delete above, and
         // this counts as success.
-        if (!Categorys.HasVal()) return true;
+        if (!categories.HasVal()) return true;
         // One row per given type; duplicate types in the input produce duplicate rows.
-        return await _repository.InsertRangeAsync(Categorys.Select(g => new Earthwork.DataEntity.WorkAreaCategory
+        return await _repository.InsertRangeAsync(categories.Select(g => new WorkAreaCategory
         {
             WAId = wAId,
             Category = g
@@ -130,10 +130,7 @@ public class WorkAreaCategoryService : BaseService, IWorkAreaCategoryService
         if (isExist)
             result = await UpdateAsync(request, cancellationToken);
         else
-        {
-            var tmp = await AddAsync(request, cancellationToken);
-            result = tmp.isSuccess;
-        }
+            (result, _) = await AddAsync(request, cancellationToken);
         return result;
     }
 
@@ -176,14 +173,14 @@ public class WorkAreaCategoryService : BaseService, IWorkAreaCategoryService
             }
             else
             {
-                var tmp = await AddAsync(request.Data, cancellationToken);
-                if (tmp.isSuccess)
+                var (isAdded, id) = await AddAsync(request.Data, cancellationToken);
+                if (isAdded)
                 {
                     // On insert the new row's key becomes BusinessId, so the sender can map its
                     // own record id to this local id.
-                    request.BusinessId = tmp.data;
+                    request.BusinessId = id;
                 }
-                result = tmp.isSuccess ? SyncResult.Success(request.TableName, request.Id, request.BusinessId)
+                result = isAdded ? SyncResult.Success(request.TableName, request.Id, request.BusinessId)
                     : SyncResult.Fail(request.TableName, request.Id, request.BusinessId);
             }
         }
@@ -214,14 +211,13 @@ public class WorkAreaCategoryService : BaseService, IWorkAreaCategoryService
 
         // Existence is checked first so a missing id raises not_exist_error instead of returning
         // false.
-        bool isNotExist = !await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken);
-        if (isNotExist)
+        if (!await _repository.IsAnyAsync(x => x.Id == request.Id, cancellationToken))
             throw Oops.Oh(ErrorCode.not_exist_error);
 
         return await _repository.DeleteAsync(x => x.Id == request.Id, cancellationToken);
     }
 
-    private async Task<(bool isSuccess, long data)> AddAsync(SetWorkAreaCategoryRequest request, CancellationToken cancellationToken = default)
+    private async Task<(bool isSuccess, long id)> AddAsync(SetWorkAreaCategoryRequest request, CancellationToken cancellationToken = default)
     {
         if (request is null)
             throw Oops.Oh(ErrorCode.param);

@@ -13,7 +13,7 @@ namespace RenneVik.Earthwork.Service
         /// <summary>
         /// 参与统计的作业面（未删除、未禁用统计）
         /// </summary>
-        private ISugarQueryable<T> FuilQueryWorkAreaData<T>(List<TransportCategory> categories, PageWorkAreaStatsRequest request) where T : WorkAreaStatPageResponse, new()
+        private ISugarQueryable<T> QueryStatWorkAreas<T>(List<TransportCategory> categories, PageWorkAreaStatsRequest request) where T : WorkAreaStatPageResponse, new()
         {
             return _repository.AsQueryable()
                 .Where(g => g.IsDeleted == false && g.IsDisabledStatistics == false)

@@ -141,21 +141,21 @@ namespace RenneVik.Earthwork.Service
             if (!request.HasVal() || request.WorkAreaId <= 0) throw Oops.Oh(ErrorCode.D1000);
 
             //分类容量统计
-            var areaCategorys = await _categoryRepository.AsQueryable().Where(g => g.WAId == request.WorkAreaId && g.Category != WorkAreaCategory.Lubrication).Select(g => new ValueText<WorkAreaCategory, decimal>()
+            var areaCategories = await _categoryRepository.AsQueryable().Where(g => g.WAId == request.WorkAreaId && g.Category != WorkAreaCategory.Lubrication).Select(g => new ValueText<WorkAreaCategory, decimal>()
             {
                 Value = g.Category,
             }).ToListAsync(cancellationToken);
             // A work area must have at least one non-lubrication category row, otherwise the
             // request is rejected.
-            if (!areaCategorys.HasVal()) throw Oops.Oh(ErrorCode.D5000);
+            if (!areaCategories.HasVal()) throw Oops.Oh(ErrorCode.D5000);
 
             // Only finished, non-lubrication logs that touch this area at either end are used.
             // Type 0 needs both MinDate and MaxDate. Type 1 needs only MinDate and matches its
             // calendar month. Any other Type, or a missing date, applies no date filter at all.
-            var _model = await _haulingLogRepository.AsQueryable().Where(g => g.IsFinish && g.Category != TransportCategory.Lubrication)
+            var logs = await _haulingLogRepository.AsQueryable().Where(g => g.IsFinish && g.Category != TransportCategory.Lubrication)
                 .Where(g => g.UpAreaId == request.WorkAreaId || g.DownAreaId == request.WorkAreaId)
-                .WhereIF(request.Type == 0 && request.MinDate.HasValue && request.MaxDate.HasValue, g => ((g.UpAreaId == request.WorkAreaId && g.UpInTime.Date >= request.MinDate.Value.Date && g.UpInTime.Date <= request.MaxDate.Value.Date) || (g.DownAreaId == request.WorkAreaId && g.DownInTime.Date >= request.MinDate.Value.Date && g.DownInTime.Date <= request.MaxDate.Value.Date)))
-                .WhereIF(request.Type == 1 && request.MinDate.HasValue, g => ((g.UpAreaId == request.WorkAreaId && g.UpInTime.ToString("yyyyMM") == request.MinDate.Value.ToString("yyyyMM")) || (g.DownAreaId == request.WorkAreaId && g.DownInTime.ToString("yyyyMM") == request.MinDate.Value.ToString("yyyyMM"))))
+                .WhereIF(request.Type == (int)DateFilterType.日期筛选 && request.MinDate.HasValue && request.MaxDate.HasValue, g => ((g.UpAreaId == request.WorkAreaId && g.UpInTime.Date >= request.MinDate.Value.Date && g.UpInTime.Date <= request.MaxDate.Value.Date) || (g.DownAreaId == request.WorkAreaId && g.DownInTime.Date >= request.MinDate.Value.Date && g.DownInTime.Date <= request.MaxDate.Value.Date)))
+                .WhereIF(request.Type == (int)DateFilterType.月筛选 && request.MinDate.HasValue, g => ((g.UpAreaId == request.WorkAreaId && g.UpInTime.ToString("yyyyMM") == request.MinDate.Value.ToString("yyyyMM")) || (g.DownAreaId == request.WorkAreaId && g.DownInTime.ToString("yyyyMM") == request.MinDate.Value.ToString("yyyyMM"))))
                .Select(s => new
                {
                    s.Distance,
@@ -168,24 +168,24 @@ namespace RenneVik.Earthwork.Service
 
             var stats = new WorkAreaSumStatResponse()
             {
-                CategoryVolume = areaCategorys,
+                CategoryVolume = areaCategories,
             };
             // With no logs, the category list is returned with its volumes left at their default,
             // and the totals are unset.
-            if (!_model.HasVal()) return stats;
+            if (!logs.HasVal()) return stats;
 
-            stats.TotalMileage = _model.Sum(f => f.Distance);
-            stats.Totaloil = _model.Sum(f => f.Totaloil);
+            stats.TotalMileage = logs.Sum(f => f.Distance);
+            stats.Totaloil = logs.Sum(f => f.Totaloil);
 
             #region 分组展示
             // Oil and volume are grouped per calendar day of StatDate, in both daily and monthly
             // mode.
-            stats.OilItems = _model.GroupBy(g => g.StatDate, (key, items) => new ValueText<DateTime, decimal>()
+            stats.OilItems = logs.GroupBy(g => g.StatDate, (key, items) => new ValueText<DateTime, decimal>()
             {
                 Value = key,
                 Text = items.Sum(f => f.Totaloil)
             });
-            stats.VolumeItems = _model.GroupBy(g => g.StatDate, (key, items) => new ValueText<DateTime, decimal>()
+            stats.VolumeItems = logs.GroupBy(g => g.StatDate, (key, items) => new ValueText<DateTime, decimal>()
             {
                 Value = key,
                 Text = items.Sum(f => f.Volume)
@@ -199,13 +199,13 @@ namespace RenneVik.Earthwork.Service
                     case WorkAreaCategory.Bulk:
                         // Bulk volume is the sum of FirstHaul and BackHaul volumes. For example,
                         // 120 + 80 gives 200.
-                        item.Text = _model.Where(f => f.Category == TransportCategory.BackHaul || f.Category == TransportCategory.FirstHaul).Sum(f => f.Volume);
+                        item.Text = logs.Where(f => f.Category == TransportCategory.BackHaul || f.Category == TransportCategory.FirstHaul).Sum(f => f.Volume);
                         break;
                     case WorkAreaCategory.FirstHaul:
-                        item.Text = _model.Where(f => f.Category == TransportCategory.FirstHaul).Sum(f => f.Volume);
+                        item.Text = logs.Where(f => f.Category == TransportCategory.FirstHaul).Sum(f => f.Volume);
                         break;
                     case WorkAreaCategory.BackHaul:
-                        item.Text = _model.Where(f => f.Category == TransportCategory.BackHaul).Sum(f => f.Volume);
+                        item.Text = logs.Where(f => f.Category == TransportCategory.BackHaul).Sum(f => f.Volume);
                         break;
                     // Other categories keep their default volume.
                     default:
@@ -226,7 +226,7 @@ namespace RenneVik.Earthwork.Service
             RefAsync<int> _total = 0;
             // _total is filled by the paging call through RefAsync and holds the unpaged row
             // count.
-            var result = await FuilQueryWorkAreaData<WorkAreaStatPageResponse>(_category, request).ToPageListAsync(request.Page, request.Size, _total, cancellationToken);
+            var result = await QueryStatWorkAreas<WorkAreaStatPageResponse>(_category, request).ToPageListAsync(request.Page, request.Size, _total, cancellationToken);
             if (!result.HasVal())
             {
                 // An empty page is returned with Total 0 instead of raising an error, unlike the
@@ -255,7 +255,7 @@ namespace RenneVik.Earthwork.Service
         public async Task<FileResult> ExportWorkAreaStatSummaryAsync(PageWorkAreaStatsRequest request, CancellationToken cancellationToken = default)
         {
             List<TransportCategory> _category = ConvertTransportCategory(request.Category);
-            var result = await FuilQueryWorkAreaData<ExportWorkAreaStatSummaryResponse>(_category, request).ToListAsync(cancellationToken);
+            var result = await QueryStatWorkAreas<ExportWorkAreaStatSummaryResponse>(_category, request).ToListAsync(cancellationToken);
             // Exports raise D5000 when nothing matches, so no empty workbook is produced.
             if (!result.HasVal()) throw Oops.Oh(ErrorCode.D5000);
             result = await GetHaulingLogItemsAsync(result, _category, request, cancellationToken);
@@ -268,7 +268,7 @@ namespace RenneVik.Earthwork.Service
         public async Task<FileResult> ExportWorkAreaStatDetailAsync(PageWorkAreaStatsRequest request, CancellationToken cancellationToken = default)
         {
             List<TransportCategory> _category = ConvertTransportCategory(request.Category);
-            var items = await FuilQueryWorkAreaData<WorkAreaStatPageResponse>(_category, request).ToListAsync(cancellationToken);
+            var items = await QueryStatWorkAreas<WorkAreaStatPageResponse>(_category, request).ToListAsync(cancellationToken);
             if (!items.HasVal()) throw Oops.Oh(ErrorCode.D5000);
             items = await GetHaulingLogItemsAsync(items, _category, request, cancellationToken);
             var result = new List<ExportWorkAreaStatDetailResponse>();
@@ -337,13 +337,13 @@ namespace RenneVik.Earthwork.Service
             return _category;
         }
 
-        private async Task<List<T>> GetHaulingLogItemsAsync<T>(IEnumerable<T> items, List<TransportCategory> categorie, PageWorkAreaStatsRequest request, CancellationToken cancellationToken = default) where T : WorkAreaStatPageResponse
+        private async Task<List<T>> GetHaulingLogItemsAsync<T>(IEnumerable<T> items, List<TransportCategory> categories, PageWorkAreaStatsRequest request, CancellationToken cancellationToken = default) where T : WorkAreaStatPageResponse
         {
             // The area ids of the current page or export set bound the log query, so totals cover
             // only these areas.
             var ids = items.Select(s => s.Id);
             var query = _haulingLogRepository.AsQueryable().Where(it => it.IsFinish && it.Category != TransportCategory.Lubrication)
-                .WhereIF(categorie.Count > 0, it => categorie.Contains(it.Category))
+                .WhereIF(categories.Count > 0, it => categories.Contains(it.Category))
                 .Where(it => ids.Contains(it.UpAreaId) || ids.Contains(it.DownAreaId));
             var logs = await AddTimeFilter(query, request).ToListAsync(cancellationToken).ConfigureAwait(false);
             var result = items.ToList();
@@ -392,7 +392,7 @@ namespace RenneVik.Earthwork.Service
         /// </summary>
         private ISugarQueryable<HaulingLog> AddTimeFilter(ISugarQueryable<HaulingLog> query, PageWorkAreaStatsRequest request)
         {
-            if (request.Type == 0 && request.MinDate.HasValue && request.MaxDate.HasValue)
+            if (request.Type == (int)DateFilterType.日期筛选 && request.MinDate.HasValue && request.MaxDate.HasValue)
             {
                 var minDate = request.MinDate.Value.Date;
                 var maxDate = request.MaxDate.Value.Date;
@@ -401,7 +401,7 @@ namespace RenneVik.Earthwork.Service
                 // granularity.
                 query = query.Where(g => (g.UpInTime.Date >= minDate && g.UpOutTime.Date <= maxDate) || (g.DownInTime.Date >= minDate && g.DownOutTime.Date <= maxDate));
             }
-            else if (request.Type == 1 && request.MinDate.HasValue)
+            else if (request.Type == (int)DateFilterType.月筛选 && request.MinDate.HasValue)
             {
                 // Monthly mode compares "yyyyMM" strings, so only the year and month of MinDate
                 // matter. MaxDate is ignored. For example, MinDate 2024-03-17 gives "202403".
@@ -421,27 +421,27 @@ namespace RenneVik.Earthwork.Service
         {
             // Maps a work-area category to the category id used by the GPS platform. Only these
             // four categories are mapped.
-            int CategoryId;
+            int categoryId;
             switch (category)
             {
                 case WorkAreaCategory.Bulk:
-                    CategoryId = 2585;
+                    categoryId = 2585;
                     break;
                 case WorkAreaCategory.FirstHaul:
-                    CategoryId = 2586;
+                    categoryId = 2586;
                     break;
                 case WorkAreaCategory.BackHaul:
-                    CategoryId = 2587;
+                    categoryId = 2587;
                     break;
                 case WorkAreaCategory.Lubrication:
-                    CategoryId = 3667;
+                    categoryId = 3667;
                     break;
                 default:
                     // Any other category, including Disabled, throws here.
                     throw new PlatformNotSupportedException($"不支持的土方业务类型: {category}");
             }
 
-            return CategoryId;
+            return categoryId;
         }
 
 
@@ -675,10 +675,9 @@ namespace RenneVik.Earthwork.Service
                 // id.
                 if (add.IsSuccessful && add.Record != null && add.Record.Id > 0)
                 {
-                    result = true;
                     // The new fence id is written back through IWorkAreaClient. The result is true
                     // only if both the platform call and the OutId update succeed.
-                    result = result && await _provider.GetRequiredService<IWorkAreaClient>().UpdateOutIdAsync(new KeyValue<long, int> { Key = model.Id, Value = add.Record.Id }, cancellationToken).ConfigureAwait(false);
+                    result = await _provider.GetRequiredService<IWorkAreaClient>().UpdateOutIdAsync(new KeyValue<long, int> { Key = model.Id, Value = add.Record.Id }, cancellationToken).ConfigureAwait(false);
                 }
             }
             return result;

@@ -36,8 +36,7 @@ public partial class WorkAreaStatsService : BaseService, IDynamicApiController, 
     public async virtual Task<IPagedList<WorkAreaStatsItemResponse>> PageAsync(PageWorkAreaStatsRequest request, CancellationToken cancellationToken = default)
     {
         // Defaults to ordering by Id when the request names no sort column.
-        var query = _repository.AsQueryable().OrderBuilder(request, "", "Id", true);
-        return await query.ToPagedListAsync<WorkAreaStats, WorkAreaStatsItemResponse>(request, cancellationToken);
+        return await _repository.AsQueryable().OrderBuilder(request, "", "Id", true).ToPagedListAsync<WorkAreaStats, WorkAreaStatsItemResponse>(request, cancellationToken);
     }
 
     [DisplayName("获取区域统计列表")]
@@ -45,8 +44,7 @@ public partial class WorkAreaStatsService : BaseService, IDynamicApiController, 
     [HttpPost]
     public async virtual Task<IEnumerable<WorkAreaStatsItemResponse>> GetListAsync(ListWorkAreaStatsRequest request, CancellationToken cancellationToken = default)
     {
-        var query = _repository.AsQueryable().Select<WorkAreaStatsItemResponse>();
-        return await query.ToListAsync(cancellationToken);
+        return await _repository.AsQueryable().Select<WorkAreaStatsItemResponse>().ToListAsync(cancellationToken);
     }
 
     [DisplayName("获取单条区域统计对象实例")]
@@ -139,22 +137,22 @@ public partial class WorkAreaStatsService : BaseService, IDynamicApiController, 
     {
         if (request == null) throw Oops.Oh(ErrorCode.D1400);
 
-        var tmp = request.Adapt<WorkAreaStats>();
+        var entity = request.Adapt<WorkAreaStats>();
         bool result = false;
-        if (tmp.HasVal() && await _repository.InsertAsync(tmp, cancellationToken))
-            result = tmp.Id > 0;
-        return (result, result ? tmp.Id : 0);
+        if (entity.HasVal() && await _repository.InsertAsync(entity, cancellationToken))
+            result = entity.Id > 0;
+        return (result, result ? entity.Id : 0);
     }
 
     private async Task<bool> UpdateAsync(SetWorkAreaStatsRequest request, CancellationToken cancellationToken = default)
     {
         if (request == null) throw Oops.Oh(ErrorCode.D1400);
 
-        var tmp = request.Adapt<WorkAreaStats>();
+        var entity = request.Adapt<WorkAreaStats>();
         bool result = false;
         // IgnoreColumns(true, false) leaves null request fields out of the update, so a partial
         // request keeps stored values.
-        if (tmp.HasVal()) result = await _repository.AsUpdateable(tmp).IgnoreColumns(true, false).ExecuteCommandAsync(cancellationToken) > 0;
+        if (entity.HasVal()) result = await _repository.AsUpdateable(entity).IgnoreColumns(true, false).ExecuteCommandAsync(cancellationToken) > 0;
         return result;
     }
 }

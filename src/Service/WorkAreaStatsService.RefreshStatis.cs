@@ -41,14 +41,14 @@ public partial class WorkAreaStatsService
 
         // Every log shares this date because RefreshAsync filters on one day, so the first log's
         // date stands for the whole batch.
-        DateTime today = items.FirstOrDefault().CreateTime.Date;
+        DateTime statDate = items.FirstOrDefault().CreateTime.Date;
         List<WorkAreaStats> entities = new List<WorkAreaStats>();
         // 电铲区域
         entities.AddRange(
             items.GroupBy(it => it.UpAreaId).Select(g => new WorkAreaStats
             {
                 WAId = g.Key,
-                StatDate = today,
+                StatDate = statDate,
                 // 电铲区域
                 Category = WorkAreaCategory.Bulk,
                 TotalVolume = g.Sum(s => s.Volume),
@@ -62,7 +62,7 @@ public partial class WorkAreaStatsService
                 .GroupBy(it => it.DownAreaId).Select(g => new WorkAreaStats
                 {
                     WAId = g.Key,
-                    StatDate = today,
+                    StatDate = statDate,
                     // 排土区域
                     Category = WorkAreaCategory.FirstHaul,
                     TotalVolume = g.Sum(s => s.Volume),
@@ -76,7 +76,7 @@ public partial class WorkAreaStatsService
                 .Select(g => new WorkAreaStats
                 {
                     WAId = g.Key,
-                    StatDate = today,
+                    StatDate = statDate,
                     Category = WorkAreaCategory.BackHaul,
                     TotalVolume = g.Sum(s => s.Volume),
                     TotalMileage = g.Sum(s => s.Distance),
@@ -93,7 +93,7 @@ public partial class WorkAreaStatsService
                 // Rows are matched on date, area and category, so rerunning a day overwrites its
                 // totals instead of adding duplicates. Example: two logs from area 5 with volumes
                 // 30 and 40 give one 电铲 row of 70 on each run.
-                var x = _repository.Context.Storageable(entities)
+                var storage = _repository.Context.Storageable(entities)
                     .WhereColumns(it => new
                     {
                         it.StatDate,
@@ -103,16 +103,15 @@ public partial class WorkAreaStatsService
                     .ToStorage();
                 // New rows are inserted before matched rows are updated; the two calls are
                 // separate, so a failure in the update can leave the inserts in place.
-                await x.AsInsertable.ExecuteCommandAsync(cancellationToken);
-                await x.AsUpdateable.ExecuteCommandAsync(cancellationToken);
+                await storage.AsInsertable.ExecuteCommandAsync(cancellationToken);
+                await storage.AsUpdateable.ExecuteCommandAsync(cancellationToken);
 
                 result = true;
             }
             catch (Exception ex)
             {
-                result = false;
                 // Any storage error is rethrown as a friendly exception carrying the message, so
-                // the false result set above is never returned.
+                // this method never returns false.
                 throw Oops.Oh(ErrorCode.D1059, "刷新区域统计数据失败：" + ex.Message);
             }
         }

@@ -50,9 +50,9 @@ public partial class WorkAreaStatsService
             response.TotalMileage = _statis.Sum(f => f.TotalMileage);
             response.Totaloil = _statis.Sum(f => f.Totaloil);
             // 油量明细
-            response.OilItems = _statis.GroupBy(g => g.StatDate).Select(key => new ValueText<DateTime, decimal> { Value = key.Key, Text = key.Sum(f => f.Totaloil) });
+            response.OilItems = _statis.GroupBy(g => g.StatDate).Select(group => new ValueText<DateTime, decimal> { Value = group.Key, Text = group.Sum(f => f.Totaloil) });
             // 体积明细
-            response.VolumeItems = _statis.GroupBy(g => g.StatDate).Select(key => new ValueText<DateTime, decimal> { Value = key.Key, Text = key.Sum(f => f.TotalVolume) });
+            response.VolumeItems = _statis.GroupBy(g => g.StatDate).Select(group => new ValueText<DateTime, decimal> { Value = group.Key, Text = group.Sum(f => f.TotalVolume) });
             foreach (var item in response.CategoryVolume)
             {
                 // Each category's volume is summed only from stats of that category; a category

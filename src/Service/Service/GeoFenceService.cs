@@ -88,7 +88,7 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
         request.CenterCoordinate = polygon1.InteriorPoint.ToCoordinatePoint();
 
         if (!polygon1.IsValid)
-            throw new ArgumentException((string)L.Get("Invalid_Fence", InvalidFenceMessage), "polygon");
+            throw new ArgumentException(L.Get("Invalid_Fence", InvalidFenceMessage), "polygon");
 
         if (polygons.HasVal())
         {
@@ -353,7 +353,6 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
 
         if (workAreas.HasVal())
         {
-            result = new Dictionary<long, Polygon>();
             foreach (var item in workAreas)
             {
                 // Areas without a polygon are skipped. TryAdd keeps the first entry when an Id
@@ -388,7 +387,7 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
     async Task<long> GetTruckInsideAreaAsync(KeyValue<long, long> truckKey, CancellationToken cancellationToken = default)
     {
         var result = await _provider.GetService<ISqlSugarRepository<TruckLog>>().AsQueryable()
-            .WhereIF(truckKey.Value > 0, g => g.ProjectId == (long)truckKey.Value)
+            .WhereIF(truckKey.Value > 0, g => g.ProjectId == truckKey.Value)
             .Where(g => g.TruckId == truckKey.Key)
             .OrderBy(g => g.InTime, OrderByType.Desc)
             .Select(g => new KeyValue<long, long>
@@ -409,7 +408,7 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
     Task<TruckLog> GetTruckLastAreaAsync(KeyValue<long, long> truckKey, CancellationToken cancellationToken = default)
     {
         return _provider.GetService<ISqlSugarRepository<TruckLog>>().AsQueryable()
-            .WhereIF(truckKey.Value > 0, g => g.ProjectId == (long)truckKey.Value)
+            .WhereIF(truckKey.Value > 0, g => g.ProjectId == truckKey.Value)
             .Where(g => g.TruckId == truckKey.Key)
             .OrderBy(g => g.InTime, OrderByType.Desc)
             .FirstAsync(cancellationToken);
@@ -458,15 +457,13 @@ public class GeoFenceService : Abstraction.IGeoFenceService, global::RenneVik.Se
         // Both shapes are validated because Intersects on invalid geometry can give wrong answers
         // or throw.
         if (!geometry1.IsValid)
-            throw new ArgumentException((string)L.Get("Invalid_Fence", InvalidFenceMessage), nameof(geometry1));
+            throw new ArgumentException(L.Get("Invalid_Fence", InvalidFenceMessage), nameof(geometry1));
 
         if (!geometry2.IsValid)
-            throw new ArgumentException((string)L.Get("Invalid_Fence", InvalidFenceMessage), nameof(geometry2));
+            throw new ArgumentException(L.Get("Invalid_Fence", InvalidFenceMessage), nameof(geometry2));
 
         //是否相交
-        var result = geometry1.Intersects(geometry2);
-
-        return result;
+        return geometry1.Intersects(geometry2);
     }
     #endregion
 }
