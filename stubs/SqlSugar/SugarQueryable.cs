@@ -162,7 +162,7 @@ internal sealed class SugarQueryable<T> : ISugarQueryable<T>
     public ISugarQueryable<T, T2> LeftJoin<T2>(ISugarQueryable<T2> joinQueryable, Expression<Func<T, T2, bool>> joinExpression) where T2 : class, new()
         => Join(joinQueryable, joinExpression, true);
 
-    private SugarQueryable<T, T2> Join<T2>(ISugarQueryable<T2> right, Expression<Func<T, T2, bool>> joinExpression, bool left) where T2 : class, new()
+    private SugarQueryable<T, T2> Join<T2>(ISugarQueryable<T2> right, Expression<Func<T, T2, bool>> joinExpression, bool leftJoin) where T2 : class, new()
     {
         var on = joinExpression.Compile();
         return new SugarQueryable<T, T2>(_db, async ct =>
@@ -171,7 +171,7 @@ internal sealed class SugarQueryable<T> : ISugarQueryable<T>
             return (await LoadAsync(ct)).SelectMany(a =>
             {
                 var matches = others.Where(b => on(a, b)).Select(b => (a, b)).ToList();
-                if (left && matches.Count == 0) matches.Add((a, new T2()));
+                if (leftJoin && matches.Count == 0) matches.Add((a, new T2()));
                 return matches;
             });
         });

@@ -90,7 +90,7 @@ public class HaulageTests(EarthworkFixture app)
     [Fact]
     public async Task AnalyzeOilManHourByTime_stores_the_platforms_distance_and_fuel_and_refreshes_stats()
     {
-        var (gps, up, down) = ($"H6G{Next()}", Next(), Next());
+        var (gps, up, down) = ($"HAULG{Next()}", Next(), Next());
         var id = await TripAsync(new { upAreaId = up, downAreaId = down, category = 1, upInTime = T0.AddMinutes(5), downOutTime = T0.AddMinutes(35), volume = 10 });
         // 0.01 degree of latitude is 1.112 km: two steps inside the window, one more after it.
         await app.WriteReportsAsync(
@@ -187,7 +187,7 @@ public class HaulageTests(EarthworkFixture app)
     async Task<Site> SiteAsync(int[] categoriesA, int[] categoriesB, bool areas = true)
     {
         var project = Next();
-        var tag = $"H6-{project}";
+        var tag = $"HAUL-{project}";
         long a = 0, b = 0;
         if (areas)
         {
@@ -206,9 +206,9 @@ public class HaulageTests(EarthworkFixture app)
                 await app.PublishAsync(EarthworkConst.Cap.TOPIC_WorkAreaCategory_Set, new { WAId = area, Category = category });
             await EarthworkFixture.WaitForAsync(async () => (await ListAsync("work-area-category", x => x.GetProperty("waId").GetInt64() is var w && (w == a || w == b))).Length == categories.Count, "the area categories");
         }
-        Assert.True((await PostAsync("dump-truck/set", new { number = tag, assetNo = tag, gpsNo = $"H6G{project}", cargoCapacity = 18.5, projectId = project, userId = 1 })).GetBoolean());
+        Assert.True((await PostAsync("dump-truck/set", new { number = tag, assetNo = tag, gpsNo = $"HAULG{project}", cargoCapacity = 18.5, projectId = project, userId = 1 })).GetBoolean());
         var truck = (await ListAsync("dump-truck", x => x.GetProperty("number").GetString() == tag)).Single().GetProperty("id").GetInt64();
-        return new Site(project, a, b, truck, tag, $"H6G{project}");
+        return new Site(project, a, b, truck, tag, $"HAULG{project}");
     }
 
     /// <summary>Sends positions such as "O0 A5" (place, minutes after T0) over HTTP, in that order.</summary>
